@@ -958,7 +958,7 @@ namespace ASCOM.GALDANIA
             }
             set
             {
-                if (C_TargetTemp <= -200 || C_TargetTemp >= 50)
+                if (value <= -200 || value >= 50)
                     throw new InvalidValueException("Illegal value!");
                 C_TargetTemp = value;
             }
@@ -1148,6 +1148,7 @@ namespace ASCOM.GALDANIA
                     thread = new Thread(() => Exposure(exposureTime));
                     thread.Start();
                     C_LastExposureDuration = Duration;
+                    C_LastExposureStartTime = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss");
                 }
             }
         }
