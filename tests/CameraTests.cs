@@ -259,12 +259,14 @@ namespace ASCOM.GALDANIA
             Thread.Sleep(500);
             C_Camera.StopExposure();
             int[,] image = (int[,])C_Camera.ImageArray;
-            Assert.InRange(watch.ElapsedMilliseconds, 500, 3000);
+            Assert.InRange(watch.ElapsedMilliseconds, 500, 1500);
             Assert.InRange(image[0, 0], Black + 40, Black + 100);
 
-            C_Camera.StartExposure(6, true);
-            Thread.Sleep(500);
+            // Left alone, a 4.5 s exposure would begin its readout after about 0.5 s.
+            C_Camera.StartExposure(4.5, true);
+            Thread.Sleep(200);
             C_Camera.AbortExposure();
+            Thread.Sleep(600);
             Assert.Equal(CameraStates.cameraIdle, C_Camera.CameraState);
             Assert.False(C_Camera.ImageReady);
             Assert.Equal(Black + 7, ExposeFullFrame(4)[0, 0]);
@@ -319,7 +321,7 @@ namespace ASCOM.GALDANIA
             window.button1.PerformClick();
             Assert.Equal("High Speed", window.button1.Text);
             Assert.Equal("0", Saved("ReadoutSpeed"));
-            double temperature = C_Camera.CCDTemperature;
+            _ = C_Camera.CCDTemperature;
             Assert.Equal("1", Saved("ReadoutSpeed"));
 
             ExposeFullFrame(4);
