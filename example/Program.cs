@@ -36,17 +36,18 @@ namespace ASCOM.GALDANIA
             camera.StartX = 0;
             camera.StartY = 0;
             camera.StartExposure(seconds, true);
-            if (camera.CameraState == CameraStates.cameraIdle && !camera.ImageReady)
-            {
-                Console.WriteLine("The camera took no exposure.");
-                camera.Connected = false;
-                return 1;
-            }
-            while (!camera.ImageReady)
+            while (!camera.ImageReady && camera.CameraState != CameraStates.cameraIdle
+                && camera.CameraState != CameraStates.cameraError)
             {
                 Console.WriteLine(camera.CameraState + ", CCD " + camera.CCDTemperature.ToString("0.0") + " C");
                 Application.DoEvents();
                 Thread.Sleep(250);
+            }
+            if (!camera.ImageReady)
+            {
+                Console.WriteLine("The camera took no exposure.");
+                camera.Connected = false;
+                return 1;
             }
 
             int[,] image = (int[,])camera.ImageArray;

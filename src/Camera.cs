@@ -389,7 +389,7 @@ namespace ASCOM.GALDANIA
                 {
                     if (C_CameraState != CameraStates.cameraReading && C_CameraState != CameraStates.cameraWaiting && C_CameraState != CameraStates.cameraDownload)
                     {
-                        Dll.C_TempControl(DevName, C_TargetTemp, C_MaxPWM, currentTemp, currentPWM);
+                        Dll.C_TempControl(DevName, C_TargetTemp, C_CoolerOn ? C_MaxPWM : (byte)0, currentTemp, currentPWM);
                         C_CoolerPower = (currentPWM[0] / 255.0 * 100) + 0.5;
                         C_CCDTEMP = currentTemp[0];
                     }
@@ -669,8 +669,12 @@ namespace ASCOM.GALDANIA
                 {
                     throw new ASCOM.InvalidOperationException("Camera not connected or ImageArrayVariant failed");
                 }
-                while (!C_ImageReady)
+                while (!C_ImageReady && thread != null && thread.IsAlive)
                     Thread.Sleep(20);
+                if (!C_ImageReady)
+                    throw new ASCOM.InvalidOperationException("No image ready");
+                //convert a copy, so that the raw data stays for the next read
+                byte[] ImgData = (byte[])this.ImgData.Clone();
                 int[,] tempdata;
                 int peatureWidth = 0;
                 int startx = C_StandardStartX;
@@ -745,8 +749,12 @@ namespace ASCOM.GALDANIA
                 {
                     throw new ASCOM.InvalidOperationException("Camera not connected or ImageArrayVariant failed");
                 }
-                while (!C_ImageReady) 
+                while (!C_ImageReady && thread != null && thread.IsAlive)
                     Thread.Sleep(20);
+                if (!C_ImageReady)
+                    throw new ASCOM.InvalidOperationException("No image ready");
+                //convert a copy, so that the raw data stays for the next read
+                byte[] ImgData = (byte[])this.ImgData.Clone();
                 int[,] tempdata;
                 int peatureWidth = 0;
                 int startx = C_StandardStartX;
@@ -938,13 +946,13 @@ namespace ASCOM.GALDANIA
 
             #region QHY88
             if (Direction == GuideDirections.guideEast)
-                Dll.setBioCCDGuider_INT(reg.devname, 0x1, (ushort)pulse);
+                Dll.setBioCCDGuider_INT(DevName, 0x1, (ushort)pulse);
             if (Direction == GuideDirections.guideWest)
-                Dll.setBioCCDGuider_INT(reg.devname, 0x8, (ushort)pulse);
+                Dll.setBioCCDGuider_INT(DevName, 0x8, (ushort)pulse);
             if (Direction == GuideDirections.guideNorth)
-                Dll.setBioCCDGuider_INT(reg.devname, 0x2, (ushort)pulse);
+                Dll.setBioCCDGuider_INT(DevName, 0x2, (ushort)pulse);
             if (Direction == GuideDirections.guideSouth)
-                Dll.setBioCCDGuider_INT(reg.devname, 0x4, (ushort)pulse);
+                Dll.setBioCCDGuider_INT(DevName, 0x4, (ushort)pulse);
             #endregion
             Thread.Sleep(Duration);
             C_isPulseGuiding = false;
@@ -1348,20 +1356,22 @@ namespace ASCOM.GALDANIA
                 DateTime TimerStart;
                 TimerStart = DateTime.Now;
                 int TimerEnd = 0;
-                FS.progressBarExpTime.Maximum = 1;
-                FS.progressBarExpTime.Value = 0;
+                //the bars belong to FS's thread: this thread hands each change over to it
+                int ExpTime = (int)reg.Exptime;
+                FS.BeginInvoke((MethodInvoker)(() => FS.progressBarExpTime.Maximum = 1));
+                FS.BeginInvoke((MethodInvoker)(() => FS.progressBarExpTime.Value = 0));
                 if (reg.Exptime > 4000)
                 {
                     if (reg.Exptime != 0)
-                        FS.progressBarExpTime.Maximum = ((int)(reg.Exptime));
+                        FS.BeginInvoke((MethodInvoker)(() => FS.progressBarExpTime.Maximum = ExpTime));
                     while ((TimerEnd < (reg.Exptime - 4000)) && (!onForceStop))
                     {
                         Thread.Sleep(10);
-                        FS.progressBarExpTime.Value = TimerEnd;
+                        FS.BeginInvoke((MethodInvoker)(() => FS.progressBarExpTime.Value = TimerEnd));
                         TimerEnd = (int)((DateTime.Now.Ticks - TimerStart.Ticks) / 10000);
                     }
                 }
-                FS.progressBarExpTime.Value = FS.progressBarExpTime.Maximum;
+                FS.BeginInvoke((MethodInvoker)(() => FS.progressBarExpTime.Value = FS.progressBarExpTime.Maximum));
                 onForceStop = false;
                 C_CameraState = CameraStates.cameraReading;
                 C_CameraState = CameraStates.cameraDownload;
@@ -1369,18 +1379,22 @@ namespace ASCOM.GALDANIA
                 threadDownload = new Thread(() => Download());
                 threadDownload.Start();
 
-                FS.progressBarDownload.Value = 0;
+                FS.BeginInvoke((MethodInvoker)(() => FS.progressBarDownload.Value = 0));
+                int Packets = (int)Total_P[0];
                 if (Total_P[0] != 0)
-                    FS.progressBarDownload.Maximum = (int)Total_P[0];
+                    FS.BeginInvoke((MethodInvoker)(() => FS.progressBarDownload.Maximum = Packets));
                 Posi[0] = 0;
                 while (threadDownload.ThreadState == ThreadState.Running)
                 {
                     int C_progress = (int)Posi[0];
-                    if ((C_progress > 0) && (C_progress < FS.progressBarDownload.Maximum))
-                        FS.progressBarDownload.Value = C_progress;
+                    FS.BeginInvoke((MethodInvoker)(() =>
+                    {
+                        if ((C_progress > 0) && (C_progress < FS.progressBarDownload.Maximum))
+                            FS.progressBarDownload.Value = C_progress;
+                    }));
                     Thread.Sleep(10);
                 }
-                FS.progressBarDownload.Value = FS.progressBarDownload.Maximum;
+                FS.BeginInvoke((MethodInvoker)(() => FS.progressBarDownload.Value = FS.progressBarDownload.Maximum));
             }
 
 

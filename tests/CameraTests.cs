@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using ASCOM.Helper;
 using ASCOM.Interface;
@@ -69,6 +70,14 @@ namespace ASCOM.GALDANIA
         private int[,] ExposeFullFrame(short bin)
         {
             return Expose(bin, 0, 0, C_Camera.CameraXSize / bin, C_Camera.CameraYSize / bin);
+        }
+
+        // Reads the image on another thread, so that a read that never returns fails instead of hanging.
+        private static Exception ImageReadError(Func<object> read)
+        {
+            Task<object> reading = Task.Run(read);
+            Assert.True(((IAsyncResult)reading).AsyncWaitHandle.WaitOne(3000), "the image read did not return");
+            return reading.Exception?.InnerException;
         }
 
         // Shows the setup dialog, lets "user" act on it once it is open, then clicks OK.
@@ -157,6 +166,10 @@ namespace ASCOM.GALDANIA
             // 100 ms less the driver's 30 ms gives 7; each raw line holds two image lines.
             Assert.Equal(Black + 7, image[0, 0]);
             Assert.Equal(Black + 7 + 1014, image[3327, 2029]);
+            // Read again, the image is the same: line 1 ends with raw line 0.
+            Assert.Equal(Black + 7, image[3327, 1]);
+            Assert.Equal(Black + 7, ((int[,])C_Camera.ImageArrayVariant)[3327, 1]);
+            Assert.Equal(Black + 7, ((int[,])C_Camera.ImageArray)[3327, 1]);
             Assert.Equal(0.1, C_Camera.LastExposureDuration);
             DateTime started = DateTime.ParseExact(C_Camera.LastExposureStartTime, "yyyy-MM-ddTHH:mm:ss",
                 CultureInfo.InvariantCulture);
@@ -254,6 +267,7 @@ namespace ASCOM.GALDANIA
             C_Camera.BinY = 4;
             C_Camera.NumX = 832;
             C_Camera.NumY = 507;
+            Assert.IsType<ASCOM.InvalidOperationException>(ImageReadError(() => C_Camera.ImageArrayVariant));
             Stopwatch watch = Stopwatch.StartNew();
             C_Camera.StartExposure(6, true);
             Thread.Sleep(500);
@@ -269,6 +283,7 @@ namespace ASCOM.GALDANIA
             Thread.Sleep(600);
             Assert.Equal(CameraStates.cameraIdle, C_Camera.CameraState);
             Assert.False(C_Camera.ImageReady);
+            Assert.IsType<ASCOM.InvalidOperationException>(ImageReadError(() => C_Camera.ImageArray));
             Assert.Equal(Black + 7, ExposeFullFrame(4)[0, 0]);
         }
 
@@ -279,15 +294,23 @@ namespace ASCOM.GALDANIA
             Assert.Equal(-10, C_Camera.SetCCDTemperature);
 
             C_Camera.Connected = true;
+            C_Camera.CoolerOn = true;
             double temperature = 0;
             for (int i = 0; i < 200; i++)
                 temperature = C_Camera.CCDTemperature;
             Assert.Equal(-10, temperature, 3);
             Assert.Equal(210 / 255.0 * 100 + 0.5, C_Camera.CoolerPower, 3);
+            // Off, the cooler gets no power and the sensor warms by a degree at each regulation step.
+            C_Camera.CoolerOn = false;
+            for (int i = 0; i < 10; i++)
+                temperature = C_Camera.CCDTemperature;
+            Assert.Equal(-5, temperature, 3);
+            Assert.Equal(0.5, C_Camera.CoolerPower, 3);
 
             C_Camera.Connected = false;
             Save("TECProtect", "true");
             C_Camera.Connected = true;
+            C_Camera.CoolerOn = true;
             for (int i = 0; i < 200; i++)
                 temperature = C_Camera.CCDTemperature;
             Assert.InRange(temperature, -8.5, -8);
@@ -327,6 +350,9 @@ namespace ASCOM.GALDANIA
             ExposeFullFrame(4);
             Assert.Equal(CameraStates.cameraIdle, C_Camera.CameraState);
             Assert.Equal("cameraIdle", window.label1.Text);
+            // The exposure thread leaves the bars to the window's own thread, which moves them when it next runs.
+            Assert.Equal(0, window.progressBarDownload.Value);
+            Application.DoEvents();
             Assert.Equal(window.progressBarDownload.Maximum, window.progressBarDownload.Value);
             Assert.True(window.progressBarDownload.Maximum > 1);
         }
