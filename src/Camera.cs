@@ -676,30 +676,29 @@ namespace ASCOM.GALDANIA
                 //convert a copy, so that the raw data stays for the next read
                 byte[] ImgData = (byte[])this.ImgData.Clone();
                 int[,] tempdata;
-                int peatureWidth = 0;
+                int width = 0;
                 int startx = C_StandardStartX;
 
                 if (C_BinY == 1)
                 {
                     Dll.C_ConvertQHY8DataBIN11(ImgData, 3328, reg.VerticalSize * 2, reg.TopSkipPix);
-                    peatureWidth = 3328;
+                    width = 3328;
                 }
                 else if (C_BinY == 2)
                 {
                     Dll.C_ConvertQHY8DataBIN22(ImgData, 1664, reg.VerticalSize, reg.TopSkipPix);
-                    peatureWidth = 1664;
+                    width = 1664;
                 }
                 else if (C_BinY == 4)
                 {
                     Dll.C_ConvertQHY8DataBIN44(ImgData, 832, reg.VerticalSize, reg.TopSkipPix);
-                    peatureWidth = 832;
+                    width = 832;
                 }
 
                 //converting procedure, from raw bytes to pixel values
-                int palnewbie = 0;
-                int width = peatureWidth;
-                int suningwidth=C_NumX;
-                int suninghei=C_NumY;
+                int position = 0;
+                int frameWidth = C_NumX;
+                int frameHeight = C_NumY;
                 int i, j;
                 int StartLine;
                 if (isSubFrame)
@@ -707,19 +706,19 @@ namespace ASCOM.GALDANIA
                 else
                     StartLine = C_StandardStartY;
                 for (i = 0; i < StartLine; i++)
-                    palnewbie += width * 2;
+                    position += width * 2;
                 
 
-                tempdata=new int[suningwidth,suninghei];
-                for (j = 0; j < suninghei; j++)
+                tempdata=new int[frameWidth,frameHeight];
+                for (j = 0; j < frameHeight; j++)
                 {
-                    palnewbie += startx * 2;
-                    for (i = 0; i < suningwidth; i++)
+                    position += startx * 2;
+                    for (i = 0; i < frameWidth; i++)
                     {
-                        tempdata[i, j] = (ushort)(ImgData[palnewbie] + (ImgData[palnewbie + 1] * 256));
-                        palnewbie += 2;
+                        tempdata[i, j] = (ushort)(ImgData[position] + (ImgData[position + 1] * 256));
+                        position += 2;
                     }
-                    palnewbie += (width - startx - suningwidth) * 2;
+                    position += (width - startx - frameWidth) * 2;
                 }
 
 
@@ -756,30 +755,29 @@ namespace ASCOM.GALDANIA
                 //convert a copy, so that the raw data stays for the next read
                 byte[] ImgData = (byte[])this.ImgData.Clone();
                 int[,] tempdata;
-                int peatureWidth = 0;
+                int width = 0;
                 int startx = C_StandardStartX;
 
                 if (C_BinY == 1)
                 {
                     Dll.C_ConvertQHY8DataBIN11(ImgData, 3328, reg.VerticalSize * 2, reg.TopSkipPix);
-                    peatureWidth = 3328;
+                    width = 3328;
                 }
                 else if (C_BinY == 2)
                 {
                     Dll.C_ConvertQHY8DataBIN22(ImgData, 1664, reg.VerticalSize, reg.TopSkipPix);
-                    peatureWidth = 1664;
+                    width = 1664;
                 }
                 else if (C_BinY == 4)
                 {
                     Dll.C_ConvertQHY8DataBIN44(ImgData, 832, reg.VerticalSize, reg.TopSkipPix);
-                    peatureWidth = 832;
+                    width = 832;
                 }
 
                 //converting procedure, from raw bytes to pixel values
-                int palnewbie = 0;
-                int width = peatureWidth;
-                int suningwidth=C_NumX;
-                int suninghei=C_NumY;
+                int position = 0;
+                int frameWidth = C_NumX;
+                int frameHeight = C_NumY;
                 int i, j;
                 int StartLine;
                 if (isSubFrame)
@@ -787,19 +785,19 @@ namespace ASCOM.GALDANIA
                 else
                     StartLine = C_StandardStartY;
                 for (i = 0; i < StartLine; i++)
-                    palnewbie += width * 2;
+                    position += width * 2;
                 
 
-                tempdata=new int[suningwidth,suninghei];
-                for (j = 0; j < suninghei; j++)
+                tempdata=new int[frameWidth,frameHeight];
+                for (j = 0; j < frameHeight; j++)
                 {
-                    palnewbie += startx * 2;
-                    for (i = 0; i < suningwidth; i++)
+                    position += startx * 2;
+                    for (i = 0; i < frameWidth; i++)
                     {
-                        tempdata[i, j] = (ushort)(ImgData[palnewbie] + (ImgData[palnewbie + 1] * 256));
-                        palnewbie += 2;
+                        tempdata[i, j] = (ushort)(ImgData[position] + (ImgData[position + 1] * 256));
+                        position += 2;
                     }
-                    palnewbie += (width - startx - suningwidth) * 2;
+                    position += (width - startx - frameWidth) * 2;
                 }
 
 
