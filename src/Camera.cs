@@ -487,9 +487,9 @@ namespace ASCOM.GALDANIA
                         P.DeviceTypeV = "Camera";
                         byte[] tempbytes = new byte[10];
                         Dll.C_getCameraCode(DevName, tempbytes);
-                        FirmwareVersion = ((tempbytes[0] >> 4)).ToString()
+                        FirmwareVersion = (tempbytes[0] >> 4).ToString()
                             + "-" + (tempbytes[0] & ~0xf0).ToString()
-                            + "-" + (tempbytes[2]).ToString();
+                            + "-" + tempbytes[2].ToString();
 
                         #region Profile
                         if (P.GetValue(s_csDriverID, "Gain", "") == "")
@@ -944,13 +944,13 @@ namespace ASCOM.GALDANIA
 
             #region QHY88
             if (Direction == GuideDirections.guideEast)
-                Dll.setBioCCDGuider_INT(DevName, 0x1, (ushort)pulse);
+                Dll.setBioCCDGuider_INT(DevName, 0x1, pulse);
             if (Direction == GuideDirections.guideWest)
-                Dll.setBioCCDGuider_INT(DevName, 0x8, (ushort)pulse);
+                Dll.setBioCCDGuider_INT(DevName, 0x8, pulse);
             if (Direction == GuideDirections.guideNorth)
-                Dll.setBioCCDGuider_INT(DevName, 0x2, (ushort)pulse);
+                Dll.setBioCCDGuider_INT(DevName, 0x2, pulse);
             if (Direction == GuideDirections.guideSouth)
-                Dll.setBioCCDGuider_INT(DevName, 0x4, (ushort)pulse);
+                Dll.setBioCCDGuider_INT(DevName, 0x4, pulse);
             #endregion
             Thread.Sleep(Duration);
             C_isPulseGuiding = false;
@@ -1052,8 +1052,8 @@ namespace ASCOM.GALDANIA
             else
                 F.checkLimitBIN.Checked = true;
 
-            F.labelGainNum.Text = P.GetValue(s_csDriverID, "Gain", "").ToString();
-            F.labelOffsetNum.Text = P.GetValue(s_csDriverID, "Offset", "").ToString();
+            F.labelGainNum.Text = P.GetValue(s_csDriverID, "Gain", "");
+            F.labelOffsetNum.Text = P.GetValue(s_csDriverID, "Offset", "");
             if (!C_Connected)
                 F.checkBoxOnly.Enabled = true;
             else
@@ -1260,7 +1260,7 @@ namespace ASCOM.GALDANIA
                 if (!isSubFrame)
                 {
                     reg.LineSize = 3328;
-                    reg.VerticalSize = (int)507;
+                    reg.VerticalSize = 507;
                     reg.SKIP_TOP = 0;
                     reg.SKIP_BOTTOM = 0;
                     P_Size = 13312;
