@@ -207,7 +207,7 @@ namespace ASCOM.GALDANIA
 
         #region IEssentialVariables
 
-        private int seconds = 0;
+        private int temperatureReads = 0;
 
         private bool isSubFrame = false;
 
@@ -384,8 +384,8 @@ namespace ASCOM.GALDANIA
                     Common.FastSettingChanged = false;
                 }
 
-                seconds++;
-                if (seconds % 2 == 0)
+                temperatureReads++;
+                if (temperatureReads % 2 == 0)
                 {
                     if (C_CameraState != CameraStates.cameraReading && C_CameraState != CameraStates.cameraWaiting && C_CameraState != CameraStates.cameraDownload)
                     {
@@ -1384,11 +1384,11 @@ namespace ASCOM.GALDANIA
                 Posi[0] = 0;
                 while (threadDownload.ThreadState == ThreadState.Running)
                 {
-                    int C_progress = (int)Posi[0];
+                    int progress = (int)Posi[0];
                     FS.BeginInvoke((MethodInvoker)(() =>
                     {
-                        if ((C_progress > 0) && (C_progress < FS.progressBarDownload.Maximum))
-                            FS.progressBarDownload.Value = C_progress;
+                        if ((progress > 0) && (progress < FS.progressBarDownload.Maximum))
+                            FS.progressBarDownload.Value = progress;
                     }));
                     Thread.Sleep(10);
                 }
